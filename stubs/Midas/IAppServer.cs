@@ -1,0 +1,16 @@
+// Sustituto de la interfaz IAppServer de la biblioteca de tipos MIDAS de Delphi (midas.dll).
+// Solo declara los miembros AS_* que KSoActiv implementa, con las firmas que este usa;
+// el cliente Delphi llama a KSoActiv por medio de ella como su servidor de aplicaciones.
+namespace Midas
+{
+    public interface IAppServer
+    {
+        object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData);
+        object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData);
+        object AS_DataRequest(string ProviderName, object Data);
+        object AS_GetProviderNames();
+        object AS_GetParams(string ProviderName, ref object OwnerData);
+        object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData);
+        void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData);
+    }
+}
