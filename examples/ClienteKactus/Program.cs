@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using KSoActivBD;
 using Midas;
 
@@ -33,7 +32,7 @@ namespace ClienteKactus
                 int _recsOut;
                 object[] _filas = (object[])appServer.AS_GetRecords("EMPLEADOS", -1, out _recsOut, 0, null, ref _params, ref _ownerData);
                 foreach (object[] fila in _filas)
-                    Console.WriteLine(string.Join(" | ", fila.Select(v => v.ToString())));
+                    Console.WriteLine(string.Join(" | ", fila));
 
                 Console.WriteLine("BuscarFechaServidor: " + servidor.BuscarFechaServidor());
             }
