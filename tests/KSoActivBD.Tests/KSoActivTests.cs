@@ -10,55 +10,55 @@ using Xunit;
 
 namespace KSoActivBD.Tests
 {
-    public class ServidorFixture : IDisposable
+    // Abre el servidor sustituto y una sesion de KSoActiv como la abre el cliente Delphi: Set_Appserver y ProgramLogin.
+    // Las pruebas comparten la sesion: el listener net.tcp de Mono puede perder una conexion que llega justo
+    // cuando se cierra otra sesion, y el cliente queda esperando para siempre.
+    public class SesionFixture : IDisposable
     {
         public readonly int Puerto;
+        public readonly KSoActiv Kactus = new KSoActiv();
+        public readonly int CodigoIngreso;
+        public readonly object DataIngreso;
         readonly ServiceHost host;
 
-        public ServidorFixture()
+        public SesionFixture()
         {
             TcpListener _libre = new TcpListener(IPAddress.Loopback, 0);
             _libre.Start();
             Puerto = ((IPEndPoint)_libre.LocalEndpoint).Port;
             _libre.Stop();
             host = ServidorKSoActiv.Abrir(Puerto);
+            Kactus.Set_Appserver("localhost:" + Puerto, "KSoActivWCF");
+            string _error;
+            CodigoIngreso = Kactus.ProgramLogin(new object[] { "USUARIO", "clave" }, out DataIngreso, out _error);
         }
 
         public void Dispose()
         {
+            Kactus.Dispose();
             host.Close();
         }
     }
 
-    // Llama a KSoActiv como lo hace el cliente Delphi: Set_Appserver, ProgramLogin, las llamadas y Dispose.
-    public class KSoActivTests : IClassFixture<ServidorFixture>, IDisposable
+    public class KSoActivTests : IClassFixture<SesionFixture>
     {
-        readonly KSoActiv kactus = new KSoActiv();
+        readonly SesionFixture sesion;
         readonly IKSoActiv servidor;
         readonly IAppServer appServer;
-        readonly int codigoIngreso;
-        readonly object dataIngreso;
         object ownerData;
 
-        public KSoActivTests(ServidorFixture fixture)
+        public KSoActivTests(SesionFixture sesion)
         {
-            servidor = kactus;
-            appServer = kactus;
-            servidor.Set_Appserver("localhost:" + fixture.Puerto, "KSoActivWCF");
-            string _error;
-            codigoIngreso = servidor.ProgramLogin(new object[] { "USUARIO", "clave" }, out dataIngreso, out _error);
-        }
-
-        public void Dispose()
-        {
-            kactus.Dispose();
+            this.sesion = sesion;
+            servidor = sesion.Kactus;
+            appServer = sesion.Kactus;
         }
 
         [Fact]
         public void ProgramLogin_DevuelveCodigoDatosYTextoDeError()
         {
-            Assert.Equal(0, codigoIngreso);
-            Assert.Equal(new object[] { "USUARIO" }, dataIngreso);
+            Assert.Equal(0, sesion.CodigoIngreso);
+            Assert.Equal(new object[] { "USUARIO" }, sesion.DataIngreso);
 
             object _dataOut;
             string _error;
@@ -118,8 +118,13 @@ namespace KSoActivBD.Tests
         [Fact]
         public void Dispose_CierraElCanal()
         {
-            kactus.Dispose();
-            Assert.Throws<COMException>(() => servidor.BuscarFechaServidor());
+            KSoActiv _kactus = new KSoActiv();
+            _kactus.Set_Appserver("localhost:" + sesion.Puerto, "KSoActivWCF");
+            object _dataOut;
+            string _error;
+            _kactus.ProgramLogin(new object[] { "USUARIO", "" }, out _dataOut, out _error);
+            _kactus.Dispose();
+            Assert.Throws<COMException>(() => _kactus.BuscarFechaServidor());
         }
     }
 }
