@@ -42,7 +42,6 @@ namespace KactusDiscovery
             {
                 List<Type> _tipos = new List<Type>(knownTypes);
                 _tipos.Add(typeof(object[]));
-                
                 return base.CreateSerializer(type, name, ns, _tipos);
             }
         }
