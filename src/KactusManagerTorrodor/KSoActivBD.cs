@@ -282,7 +282,7 @@ namespace KSoActivBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return -1;
             }
             catch (Exception ex)
             {

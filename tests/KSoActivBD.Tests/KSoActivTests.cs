@@ -1,9 +1,14 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.Threading;
+using KactusDiscovery;
 using KSoActivBD;
+using KSoActivBD.ServiceReference;
 using KSoActivServer;
 using Midas;
 using Xunit;
@@ -23,20 +28,36 @@ namespace KSoActivBD.Tests
 
         public SesionFixture()
         {
-            TcpListener _libre = new TcpListener(IPAddress.Loopback, 0);
-            _libre.Start();
-            Puerto = ((IPEndPoint)_libre.LocalEndpoint).Port;
-            _libre.Stop();
+            Puerto = PuertoLibre();
             host = ServidorKSoActiv.Abrir(Puerto);
             Kactus.Set_Appserver("localhost:" + Puerto, "KSoActivWCF");
             string _error;
             CodigoIngreso = Kactus.ProgramLogin(new object[] { "USUARIO", "clave" }, out DataIngreso, out _error);
         }
 
+        public static int PuertoLibre()
+        {
+            TcpListener _libre = new TcpListener(IPAddress.Loopback, 0);
+            _libre.Start();
+            int _puerto = ((IPEndPoint)_libre.LocalEndpoint).Port;
+            _libre.Stop();
+            return _puerto;
+        }
+
         public void Dispose()
         {
             Kactus.Dispose();
             host.Close();
+        }
+    }
+
+    // Servidor que contesta el ingreso cuando el cliente ya dejo de esperar
+    public class ServidorLento : ServidorKSoActiv, IKSoActivWCF
+    {
+        public new int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            Thread.Sleep(2000);
+            return base.ProgramLogin(pDataIN, out pDataOUT, out pStError);
         }
     }
 
@@ -64,6 +85,27 @@ namespace KSoActivBD.Tests
             string _error;
             Assert.NotEqual(0, servidor.ProgramLogin(new object[] { "", "" }, out _dataOut, out _error));
             Assert.Equal("Debe indicar el usuario", _error);
+        }
+
+        [Fact]
+        public void ProgramLogin_SinRespuestaATiempo_NoDevuelveExito()
+        {
+            int _puerto = SesionFixture.PuertoLibre();
+            ServiceHost _host = new ServiceHost(typeof(ServidorLento));
+            ServiceEndpoint _endpoint = _host.AddServiceEndpoint(typeof(IKSoActivWCF), ServiceWrapper<IKSoActivWCF>.CreaBinding(),
+                "net.tcp://localhost:" + _puerto + "/KSoActivWCF");
+            ServiceWrapper<IKSoActivWCF>.AgregaTiposConocidos(_endpoint.Contract);
+            _host.Open();
+            KSoActiv _kactus = new KSoActiv();
+            _kactus.Set_Appserver("localhost:" + _puerto, "KSoActivWCF");
+            // El canal espera la respuesta un minuto: para la prueba se acorta
+            IContextChannel _canal = (IContextChannel)typeof(KSoActiv).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_kactus);
+            _canal.OperationTimeout = TimeSpan.FromMilliseconds(500);
+
+            object _dataOut;
+            string _error;
+            Assert.NotEqual(0, _kactus.ProgramLogin(new object[] { "USUARIO", "" }, out _dataOut, out _error));
+            _host.Abort();
         }
 
         [Fact]
