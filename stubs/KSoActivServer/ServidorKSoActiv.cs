@@ -20,14 +20,14 @@ namespace KSoActivServer
         public static void Main(string[] args)
         {
             int _puerto = args.Length > 0 ? int.Parse(args[0]) : 8001;
-            Abrir(_puerto);
+            Abrir(typeof(ServidorKSoActiv), _puerto);
             Console.WriteLine("Servidor KSoActivWCF escuchando en net.tcp://localhost:" + _puerto + "/KSoActivWCF");
             Thread.Sleep(Timeout.Infinite);
         }
 
-        public static ServiceHost Abrir(int puerto)
+        public static ServiceHost Abrir(Type servicio, int puerto)
         {
-            ServiceHost host = new ServiceHost(typeof(ServidorKSoActiv));
+            ServiceHost host = new ServiceHost(servicio);
             ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKSoActivWCF), ServiceWrapper<IKSoActivWCF>.CreaBinding(),
                 "net.tcp://localhost:" + puerto + "/KSoActivWCF");
             ServiceWrapper<IKSoActivWCF>.AgregaTiposConocidos(endpoint.Contract);

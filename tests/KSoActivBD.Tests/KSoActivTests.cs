@@ -4,9 +4,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using System.ServiceModel.Description;
 using System.Threading;
-using KactusDiscovery;
 using KSoActivBD;
 using KSoActivBD.ServiceReference;
 using KSoActivServer;
@@ -29,7 +27,7 @@ namespace KSoActivBD.Tests
         public SesionFixture()
         {
             Puerto = PuertoLibre();
-            host = ServidorKSoActiv.Abrir(Puerto);
+            host = ServidorKSoActiv.Abrir(typeof(ServidorKSoActiv), Puerto);
             Kactus.Set_Appserver("localhost:" + Puerto, "KSoActivWCF");
             string _error;
             CodigoIngreso = Kactus.ProgramLogin(new object[] { "USUARIO", "clave" }, out DataIngreso, out _error);
@@ -91,11 +89,7 @@ namespace KSoActivBD.Tests
         public void ProgramLogin_SinRespuestaATiempo_NoDevuelveExito()
         {
             int _puerto = SesionFixture.PuertoLibre();
-            ServiceHost _host = new ServiceHost(typeof(ServidorLento));
-            ServiceEndpoint _endpoint = _host.AddServiceEndpoint(typeof(IKSoActivWCF), ServiceWrapper<IKSoActivWCF>.CreaBinding(),
-                "net.tcp://localhost:" + _puerto + "/KSoActivWCF");
-            ServiceWrapper<IKSoActivWCF>.AgregaTiposConocidos(_endpoint.Contract);
-            _host.Open();
+            ServiceHost _host = ServidorKSoActiv.Abrir(typeof(ServidorLento), _puerto);
             KSoActiv _kactus = new KSoActiv();
             _kactus.Set_Appserver("localhost:" + _puerto, "KSoActivWCF");
             // El canal espera la respuesta un minuto: para la prueba se acorta
