@@ -8,7 +8,7 @@ namespace KSoActivBD
     [Guid("312DF524-D7D7-46A4-A5DE-11E3E278F7C4")]
     public interface IKSoActiv
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string servicio);
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -29,7 +29,7 @@ namespace KSoActivBD
         Object g_data_in;
         Object g_data_out;
         string g_Txterror;
-        string g_valueA, g_valueB;
+        string g_servidor, g_servicio;
 
         public KSoActiv()
         {
@@ -39,7 +39,7 @@ namespace KSoActivBD
 
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
                 throw new COMException(g_Txterror);
         }
@@ -484,12 +484,12 @@ namespace KSoActivBD
 
         #endregion
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_servicio = servicio;
 
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKSoActivWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKSoActivWCF>(servidor, servicio).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

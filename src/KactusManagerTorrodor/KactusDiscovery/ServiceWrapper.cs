@@ -10,9 +10,9 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string servicio)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(CreaBinding(), new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+            ChannelFactory<T> factory = new ChannelFactory<T>(CreaBinding(), new EndpointAddress("net.tcp://" + servidor + "/" + servicio));
             AgregaTiposConocidos(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
