@@ -52,9 +52,8 @@ namespace KSoActivBD
             object _ret;
             try
             {
-                Object _ValoresRet = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_ValoresRet == null) _ValoresRet = DBNull.Value;
-                _ret = _ValoresRet;
+                _ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (_ret == null) _ret = DBNull.Value;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -63,9 +62,8 @@ namespace KSoActivBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                Object _ValoresRet = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_ValoresRet == null) _ValoresRet = DBNull.Value;
-                _ret = _ValoresRet;
+                _ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (_ret == null) _ret = DBNull.Value;
             }
             catch (System.TimeoutException ex)
             {
@@ -94,9 +92,8 @@ namespace KSoActivBD
 
             try
             {
-                Object _ValoresRet = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _ParamsArr, ref OwnerData);
+                _ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _ParamsArr, ref OwnerData);
                 Params = "";
-                _ret = _ValoresRet;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -105,9 +102,8 @@ namespace KSoActivBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                Object _ValoresRet = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _ParamsArr, ref OwnerData);
+                _ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _ParamsArr, ref OwnerData);
                 Params = "";
-                _ret = _ValoresRet;
             }
             catch (System.TimeoutException ex)
             {
@@ -407,8 +403,7 @@ namespace KSoActivBD
             try
             {
                 object[] _pIN = (object[])pDataIN;
-                int x = com.GenerarRMT(_pIN);
-                return x;
+                return com.GenerarRMT(_pIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
