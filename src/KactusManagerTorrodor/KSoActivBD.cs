@@ -81,7 +81,7 @@ namespace KSoActivBD
             if (CommandText == null) CommandText = "";
             if (Params is DBNull) Params = "";
             object[] _ParamsArr;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 _ParamsArr = (object[])Params;
             else
             {
@@ -268,10 +268,6 @@ namespace KSoActivBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                if (((System.ServiceModel.IClientChannel)com).State != System.ServiceModel.CommunicationState.Opened)
-                {
-                    throw new COMException(ex.Message);
-                }
                 throw new COMException(ex.Message);
             }
             catch (System.TimeoutException ex)
