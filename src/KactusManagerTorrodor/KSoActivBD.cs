@@ -22,7 +22,7 @@ namespace KSoActivBD
     [ComVisible(true)]
     [Guid("6AD2E248-C452-47F8-961A-398524EDE5EC")]
     [ProgId("KSoActivBD.KSoActiv")]
-    [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.AutoDual)]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
     public class KSoActiv : IKSoActiv, IAppServer, IDisposable
     {
         ServiceReference.IKSoActivWCF com;
